@@ -37,6 +37,9 @@ internal sealed class Observation
 
     [JsonProperty("precipitationLastHour")]
     public Measurement PrecipitationLastHour { get; set; }
+
+    [JsonProperty("station")]
+    public string Station { get; set; }
 }
 
 internal sealed class GeoFeatureCollection
@@ -46,13 +49,13 @@ internal sealed class GeoFeatureCollection
 }
 
 /// <summary>
-/// Wraps a localized string under "value", so reading it means going through Value and then Text,
+/// Wraps a localized string under "value", so reading it means going through Name and then English,
 /// and either step may be null.
 /// </summary>
 internal sealed class TextValue
 {
     [JsonProperty("value")]
-    public LocalizedText Value { get; set; }
+    public LocalizedText Name { get; set; }
 }
 
 internal sealed class StationProperties
@@ -76,6 +79,9 @@ internal sealed class LocalizedNumber
 
 internal sealed class AlertFeature
 {
+    [JsonProperty("id")]
+    public string Id { get; set; }
+
     [JsonProperty("properties")]
     public AlertProperties Properties { get; set; }
 }
@@ -154,6 +160,12 @@ internal sealed class AlertProperties
 
     [JsonProperty("severity")]
     public string Severity { get; set; }
+
+    [JsonProperty("urgency")]
+    public string Urgency { get; set; }
+
+    [JsonProperty("certainty")]
+    public string Certainty { get; set; }
 
     /// <summary>
     /// The alert times stay raw strings; the caller parses them and must allow for any of them
@@ -308,6 +320,9 @@ internal sealed class PrecipitationDetails
     /// </summary>
     [JsonProperty("probability_of_precipitation")]
     public double? ProbabilityOfPrecipitation { get; set; }
+
+    [JsonProperty("air_temperature_min")]
+    public double? AirTemperatureMin { get; set; }
 }
 
 internal sealed class ObservationFeature
@@ -319,7 +334,7 @@ internal sealed class ObservationFeature
 internal sealed class AbbreviatedForecast
 {
     [JsonProperty("textSummary")]
-    public LocalizedText TextSummary { get; set; }
+    public LocalizedText Summary { get; set; }
 
     [JsonProperty("icon")]
     public IconLink Icon { get; set; }
@@ -329,7 +344,7 @@ internal sealed class AbbreviatedForecast
     /// being read; a direct typed read of an unexpected shape would fail the whole deserialization.
     /// </summary>
     [JsonProperty("pop")]
-    public JToken Pop { get; set; }
+    public JToken PrecipChance { get; set; }
 }
 
 /// <summary>
@@ -338,7 +353,7 @@ internal sealed class AbbreviatedForecast
 internal sealed class LocalizedText
 {
     [JsonProperty("en")]
-    public string Text { get; set; }
+    public string English { get; set; }
 }
 
 internal sealed class StationFeature
@@ -350,7 +365,7 @@ internal sealed class StationFeature
 internal sealed class IconLink
 {
     [JsonProperty("url")]
-    public string Url { get; set; }
+    public string Code { get; set; }
 }
 
 internal sealed class TimedData
@@ -496,7 +511,7 @@ internal sealed class ZoneFeature
 internal sealed class ForecastPeriodName
 {
     [JsonProperty("textForecastName")]
-    public LocalizedText TextForecastName { get; set; }
+    public LocalizedText Name { get; set; }
 }
 
 internal sealed class GridPointProperties

@@ -29,7 +29,7 @@ namespace SOLNOTEC.Devices
       public const int cObservations = 6;
 
       /// <summary>
-      /// Never invoked in the code here.
+      /// Raised by pollPoint where the service has no such point.
       /// </summary>
       public Action onLocationNotFound;
 

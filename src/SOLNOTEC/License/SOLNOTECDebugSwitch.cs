@@ -102,7 +102,7 @@ namespace SOLNOTEC.License
                 CrestronConsole.PrintLine(module + " " + driverVersion + " ready");
             }
             ownFlag = new SOLNOTECFileFlag("/user/Data/ThirdParty/SOLNOTEC/debug", name);
-            allFlag = new SOLNOTECFileFlag("/user/Data/ThirdParty/SOLNOTEC/debug", "/all.debug");
+            allFlag = new SOLNOTECFileFlag("/user/Data/ThirdParty/SOLNOTEC/debug", "all.debug");
             foreach (SOLNOTECFileFlag fileFlag in new SOLNOTECFileFlag[]
             {
                 ownFlag,

@@ -87,7 +87,7 @@ namespace SOLNOTEC.License
             };
             foreach (string text in array)
             {
-                result = Regex.Match(output ?? string.Empty, Regex.Escape(text) + "([0-9.]+)");
+                result = Regex.Match(output ?? string.Empty, Regex.Escape(text) + "(([0-9]+)\\.([0-9]+)[0-9.]*)");
                 if (result.Success)
                 {
                     break;

@@ -377,7 +377,7 @@ namespace SOLNOTEC.License
                 {
                     return true;
                 }
-                if (SOLNOTECFile.Exists(folder, "/all.debug"))
+                if (SOLNOTECFile.Exists(folder, "all.debug"))
                 {
                     return true;
                 }

@@ -1,0 +1,13 @@
+namespace SOLNOTEC.Support
+{
+	/// <summary>
+	/// The kinds of change a file watcher reports.
+	/// </summary>
+	public enum SOLNOTECFileChange
+	{
+		Created,
+		Deleted,
+		Changed,
+		Renamed
+	}
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// Common base of the websocket transports.
+/// </summary>
+internal abstract class SocketTransportBase {
+}
