@@ -62,6 +62,7 @@ namespace SOLNOTEC.Support
 		/// </summary>
 		public T getJSON<T>(string path, int tries)
 		{
+			Response?.Dispose();
 			Response = null;
 			for (int attempt = 1; attempt <= Math.Max(tries, 1); attempt++)
 			{

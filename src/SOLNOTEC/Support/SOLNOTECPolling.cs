@@ -16,12 +16,10 @@ namespace SOLNOTEC.Support
 		private readonly object sync = new object();
 		private Timer? timer;
 		private int period;
-		private int failures;
-
 		/// <summary>
 		/// Polls in a row that failed; 0 after one that succeeded.
 		/// </summary>
-		public int Failures { get => failures; }
+		private int failures;
 
 		public void Start(int seconds)
 		{
