@@ -105,9 +105,10 @@ namespace SOLNOTEC.BaseClass {
 			return @"ID: " + ID + @" Name: " + Name + @" Temperature: " +
 				( hasTemperature ? string.Format(@"{0} C", temperature) : @"n/a" ) + @" Humidity: " +
 				( hasHumidity ? string.Format(@"{0}%", humidity) : @"n/a" ) + @" Pressure: " +
+				( hasPressure ? string.Format(@"{0}", pressure) : @"n/a" ) + @" Wind: " +
 				( hasWind ? string.Format(@"{0} km/h, gusting {1} km/h, from {2} deg", windSpeed, windGust, windDirection) : @"n/a" ) + @" Rain: " +
 				( hasRain ? string.Format(@"Raining: {0}, {1} mm", isRaining, rainToday) : @"n/a" ) + @" Condition: " +
-				string.Format(@"{0}, Forecast: {1} days", ( hasLightning ? string.Format(@"{0} strokes, {1} km", lightningCount, lightningDistance) : @"n/a" ), forecast.Count);
+				string.Format(@"{0}, Lightning: {1}, Forecast: {2} days", conditions, ( hasLightning ? string.Format(@"{0} strokes, {1} km", lightningCount, lightningDistance) : @"n/a" ), forecast.Count);
 		}
 	}
 

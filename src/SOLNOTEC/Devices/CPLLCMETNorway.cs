@@ -349,8 +349,8 @@ namespace SOLNOTEC.Devices
 
       private static readonly String[] cSymbolWords =
       {
-         "heavysnowshowers", "lightssnowshowers", "heavyrainandthunder", "heavyrainshowersandthunder", "heavysleetandthunder",
-         "heavysleetshowersandthunder", "heavysnowandthunder", "heavysnowshowersandthunder", "lightrainandthunder", "lightrainshowersandthunder",
+         "heavysnowshowersandthunder", "heavysnowshowers", "lightssnowshowers", "heavyrainandthunder", "heavyrainshowersandthunder", "heavysleetandthunder",
+         "heavysleetshowersandthunder", "heavysnowandthunder", "lightrainandthunder", "lightrainshowersandthunder",
          "lightsleetandthunder", "snow", "lightsleetshowersandthunder"
       };
 

@@ -108,6 +108,8 @@ namespace SOLNOTEC.Devices {
 				Latitude = Math.Round(latitude, 4);
 				Longitude = Math.Round(longitude, 4);
 				isLinked = false;
+				Location = null;
+				CityId = string.Empty;
 
 				mHttp = new JsonHttpClient(false, true);
 				mHttp.onConsole = onConsole;
