@@ -49,13 +49,13 @@ internal sealed class GeoFeatureCollection
 }
 
 /// <summary>
-/// Wraps a localized string under "value", so reading it means going through Name and then English,
+/// Wraps a localized string under "value", so reading it means going through Value and then English,
 /// and either step may be null.
 /// </summary>
 internal sealed class TextValue
 {
     [JsonProperty("value")]
-    public LocalizedText Name { get; set; }
+    public LocalizedText Value { get; set; }
 }
 
 internal sealed class StationProperties
@@ -365,7 +365,7 @@ internal sealed class StationFeature
 internal sealed class IconLink
 {
     [JsonProperty("url")]
-    public string Code { get; set; }
+    public string Url { get; set; }
 }
 
 internal sealed class TimedData
@@ -401,7 +401,7 @@ internal sealed class DailyForecast
 internal sealed class PropertiesWrapper
 {
     [JsonProperty("properties")]
-    public ForecastResponse2 Properties { get; set; }
+    public ForecastTimeseries Properties { get; set; }
 }
 
 internal sealed class GridPointFeature
@@ -502,7 +502,7 @@ internal sealed class ForecastSummary
     public PrecipitationDetails Details { get; set; }
 }
 
-internal sealed class ZoneFeature
+internal sealed class ForecastFeature
 {
     [JsonProperty("properties")]
     public PeriodCollection Properties { get; set; }
@@ -544,7 +544,7 @@ internal sealed class GridPointProperties
     public string TimeZone { get; set; }
 
     [JsonProperty("relativeLocation")]
-    public ForecastFeature RelativeLocation { get; set; }
+    public RelativeLocationFeature RelativeLocation { get; set; }
 }
 
 internal sealed class ForecastGroup

@@ -394,7 +394,7 @@ namespace SOLNOTEC.Devices
             return true;
          }
 
-         var response = mHttp.getJSON<ZoneFeature>(mForecast + "/detailed", 3);
+         var response = mHttp.getJSON<ForecastFeature>(mForecast + "/detailed", 3);
          if (!validResponse("pollForecast") || (response?.Properties?.Periods == null))
          {
             return false;

@@ -380,7 +380,7 @@ namespace SOLNOTEC.Devices {
 					// Falls back to the document update time; an unparsable time gives
 					// DateTime.MinValue.
 					_location.updated = parseTime(_current.Timestamp?.English ?? _data.LastUpdated);
-					_location.StationName = _current.Station?.Name?.English ?? string.Empty;
+					_location.StationName = _current.Station?.Value?.English ?? string.Empty;
 				}
 
 				_location.forecast = toForecast(_data.ForecastGroup?.Forecasts);
@@ -436,7 +436,7 @@ namespace SOLNOTEC.Devices {
 					_days.Add(new SOLNOTECWeatherForecast() {
 						date = _date,
 						conditions = _item.AbbreviatedForecast?.Summary?.English ?? string.Empty,
-						icon = _item.AbbreviatedForecast?.Icon?.Code ?? string.Empty,
+						icon = _item.AbbreviatedForecast?.Icon?.Url ?? string.Empty,
 						high = _temperature,
 						low = _night ? _temperature : double.MinValue,
 						precipChance = _chance

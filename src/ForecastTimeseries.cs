@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 /// Forecast document: update metadata plus a time-ordered list of entries. Either may be null when
 /// the JSON omits it.
 /// </summary>
-internal sealed class ForecastResponse2 {
+internal sealed class ForecastTimeseries {
   #region VARIABLES
 
   // gets/sets

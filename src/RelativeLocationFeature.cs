@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 /// Feature wrapper that exposes only its properties object; other feature fields are ignored on
 /// deserialise.
 /// </summary>
-internal sealed class ForecastFeature {
+internal sealed class RelativeLocationFeature {
   #region VARIABLES
 
   // gets/sets
