@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace SOLNOTEC.Devices {
-	public partial class SOLNOTECEnvCanada : SOLNOTEC.BaseClass.SOLNOTECBaseActions {
+	public partial class SOLNOTECEnvCanada : SOLNOTECBaseActions {
 
 		#region Properties
 
@@ -127,11 +127,11 @@ namespace SOLNOTEC.Devices {
 
 					// A failed first fetch still links and starts polling, but marks the device
 					// offline.
-					setOnline(Refresh());
+					setOnline(Fetch());
 
 					// Raised only after the first refresh, so subscribers receive a populated
 					// device.
-					onAdd?.Invoke(Location as BaseClass.SOLNOTECBaseDevice);
+					onAdd?.Invoke(Location);
 
 					mOnline = new SOLNOTECPolling();
 					mOnline.onConsole = onConsole;
@@ -209,9 +209,9 @@ namespace SOLNOTEC.Devices {
 
 			// A failed manual refresh does not set offline or count towards the failure limit;
 			// only the poller does.
-			if (Refresh()) setOnline(true);
+			if (Fetch()) setOnline(true);
 
-			onUpdate?.Invoke(Location as BaseClass.SOLNOTECBaseDevice);
+			onUpdate?.Invoke(Location);
 		}
 
 		#region Private Methods
@@ -309,7 +309,7 @@ namespace SOLNOTEC.Devices {
 
 			onConsole?.Invoke(@"Timedout()"); //@@TRACE
 
-			if (Refresh()) {
+			if (Fetch()) {
 
 				// Any success resets the count, so only consecutive failures take the device
 				// offline.
@@ -326,7 +326,7 @@ namespace SOLNOTEC.Devices {
 				if (++mFailures >= cOfflineFailures) setOnline(false);
 			}
 
-			onUpdate?.Invoke(Location as BaseClass.SOLNOTECBaseDevice);
+			onUpdate?.Invoke(Location);
 		}
 
 		/// <summary>
@@ -334,7 +334,7 @@ namespace SOLNOTEC.Devices {
 		/// </summary>
 		/// <returns></returns>
 
-		private bool Refresh() {
+		private bool Fetch() {
 
 			onConsole?.Invoke(ResourceCache.Get(-179637243) + CityId); //@@TRACE
 
@@ -548,7 +548,7 @@ namespace SOLNOTEC.Devices {
 		}
 
 		/// <summary>
-		/// Check the last response, evidencing the code whether it carries data.
+		/// Check the status of the last response; any other than OK is reported through onError.
 		/// </summary>
 		/// <param name="stage"></param>
 		/// <returns></returns>

@@ -204,9 +204,9 @@ namespace SOLNOTEC.SDK.OnlineWeather
 			weatherDriver = null;
 			weatherConsole = null;
 
-			SOLNOTECWeatherDevice ext = extDevice();
-			ext.isAvailable = false;
-			ext.Manufacturer = provider;
+			SOLNOTECWeatherDevice device = extDevice();
+			device.isAvailable = false;
+			device.Manufacturer = provider;
 
 			bool rc = (provider == providerNames[1] ? linkOpenWeatherMap(zip, lat, lon) :
 				provider == providerNames[2] ? linkMetNorway(lat, lon) :
@@ -223,20 +223,20 @@ namespace SOLNOTEC.SDK.OnlineWeather
 			onConsole?.Invoke($"{nameof(Extension)}.linkEnvironmentCanada lat {lat} lon {lon}");
 			bool errorForZip = false;
 
-			SOLNOTECEnvCanada nws = new SOLNOTECEnvCanada();
-			nws.UserAgent = userAgent;
-			nws.onConsole = isTesting ? toConsole : null;
-			nws.onException = onException;
+			SOLNOTECEnvCanada envCanada = new SOLNOTECEnvCanada();
+			envCanada.UserAgent = userAgent;
+			envCanada.onConsole = isTesting ? toConsole : null;
+			envCanada.onException = onException;
 			// Any reported error or unknown location marks the coordinates as the cause, so a
 			// failed link is shown on the latitude field.
-			nws.onError = (e) => { onConsole?.Invoke(e + "\r"); errorForZip = true; };
-			nws.onLocationNotFound = () => { errorForZip = true; };
-			nws.onAdd = ensureAvailable;
-			nws.onUpdate = ensureAvailable;
+			envCanada.onError = (e) => { onConsole?.Invoke(e + "\r"); errorForZip = true; };
+			envCanada.onLocationNotFound = () => { errorForZip = true; };
+			envCanada.onAdd = ensureAvailable;
+			envCanada.onUpdate = ensureAvailable;
 
-			weatherDriver = nws;
-			weatherConsole = nws.setConsole;
-			bool rc = nws.Link(lat, lon);
+			weatherDriver = envCanada;
+			weatherConsole = envCanada.setConsole;
+			bool rc = envCanada.Link(lat, lon);
 			if (!rc)
 			{
 				if (errorForZip) { eDict.Add("latitude", "Change latitude and/or longitude or for other locations, please use Météo Media or OpenWeatherMap or NOAA"); }
@@ -344,30 +344,30 @@ namespace SOLNOTEC.SDK.OnlineWeather
 			SOLNOTECWeatherDevice other = base_device as SOLNOTECWeatherDevice;
 			if (other == null) { return; }
 
-			SOLNOTECWeatherDevice ext = extDevice();
+			SOLNOTECWeatherDevice device = extDevice();
 			// Locking the device keeps a reader from seeing a half-copied set of readings.
-			lock (ext)
+			lock (device)
 			{
 				// Met Norway locations keep the configured device name instead of overwriting it.
-				if (!(other is METLocation)) { ext.Name = other.Name; }
-				ext.hasUV = other.hasUV;
-				ext.uv = other.uv;
-				ext.isAvailable = other.isAvailable;
-				ext.updated = other.updated;
-				ext.temperature = other.temperature;
-				ext.humidity = other.humidity;
-				ext.pressure = other.pressure;
-				ext.windSpeed = other.windSpeed;
-				ext.windGust = other.windGust;
-				ext.windDirection = other.windDirection;
-				ext.conditions = other.conditions;
+				if (!(other is METLocation)) { device.Name = other.Name; }
+				device.hasUV = other.hasUV;
+				device.uv = other.uv;
+				device.isAvailable = other.isAvailable;
+				device.updated = other.updated;
+				device.temperature = other.temperature;
+				device.humidity = other.humidity;
+				device.pressure = other.pressure;
+				device.windSpeed = other.windSpeed;
+				device.windGust = other.windGust;
+				device.windDirection = other.windDirection;
+				device.conditions = other.conditions;
 				// Copies the lists so later changes in the provider's lists do not alter this
 				// device's data.
-				ext.forecast = new System.Collections.Generic.List<SOLNOTECWeatherForecast>(other.forecast);
-				ext.alerts = new System.Collections.Generic.List<SOLNOTECWeatherAlert>(other.alerts);
+				device.forecast = new System.Collections.Generic.List<SOLNOTECWeatherForecast>(other.forecast);
+				device.alerts = new System.Collections.Generic.List<SOLNOTECWeatherAlert>(other.alerts);
 			}
 
-			this.ext.update();
+			ext.update();
 		}
 
 		public override void onInitialize()
