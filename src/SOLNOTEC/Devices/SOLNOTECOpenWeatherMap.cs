@@ -30,7 +30,7 @@ namespace SOLNOTEC.Devices
 
         private int failureCount;
 
-        private int pollInterval = 600;
+        private int pollInterval = cPollSeconds;
 
         private string token = string.Empty;
 
@@ -91,8 +91,7 @@ namespace SOLNOTEC.Devices
 
         public override string ToString()
         {
-            string result = Location?.Name ?? "OpenWeatherMap";
-            return result;
+            return Location?.Name ?? "OpenWeatherMap";
         }
 
         public void setConsole(Action<string> console)
@@ -145,8 +144,8 @@ namespace SOLNOTEC.Devices
                     polling = new SOLNOTECPolling();
                     polling.onConsole = onConsole;
                     polling.onException = onException;
-                    polling.onTimedout = new Action(OnTimedOut);
-                    polling.Start(Math.Max(30, pollingSeconds));
+                    polling.onTimedout = OnTimedOut;
+                    polling.Start(Math.Max(pollingMin, pollingSeconds));
                     isLinked = true;
                 }
                 onEnd?.Invoke();
@@ -189,36 +188,21 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke("FetchName");
             List<LocationInfo> list = http.getJSON<List<LocationInfo>>("geo/1.0/reverse?" + QueryString() + "&limit=1", 3);
-            LocationInfo info = (list != null) ? list.FirstOrDefault<LocationInfo>() : null;
+            LocationInfo info = (list != null) ? list.FirstOrDefault() : null;
             string result;
             if (info == null || string.IsNullOrEmpty(info.Name))
             {
-                result = string.Concat(new string[]
-                {
-                    Format(Latitude),
-                        ",",
-                        Format(Longitude)
-                });
+                result = Format(Latitude) + "," + Format(Longitude);
             }
             else
             {
                 if (!string.IsNullOrEmpty(info.State))
                 {
-                    result = string.Concat(new string[]
-                    {
-                        info.Name,
-                            ", ",
-                            info.State
-                    });
+                    result = info.Name + ", " + info.State;
                 }
                 else
                 {
-                    result = string.Concat(new string[]
-                    {
-                        info.Name,
-                            ", ",
-                            info.Country
-                    });
+                    result = info.Name + ", " + info.Country;
                 }
             }
             return result;
@@ -238,7 +222,7 @@ namespace SOLNOTEC.Devices
             {
                 polling?.Failed();
                 failureCount++;
-                if (failureCount >= 3)
+                if (failureCount >= cOfflineFailures)
                 {
                     SetAvailable(false);
                 }
@@ -273,7 +257,7 @@ namespace SOLNOTEC.Devices
             if (seconds > 0L)
             {
                 DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                epoch = epoch.AddSeconds((double)seconds);
+                epoch = epoch.AddSeconds(seconds);
                 return epoch.ToLocalTime();
             }
             return DateTime.MinValue;
