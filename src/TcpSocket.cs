@@ -28,7 +28,7 @@ internal sealed class TcpSocket : SocketTransportBase, IDisposable {
   private readonly object writeLock = new object();
 
   // RNG
-  private readonly RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create();
+  private readonly RandomNumberGenerator rng = RandomNumberGenerator.Create();
   #endregion
 
   #region EVENT HANDLERS
@@ -206,8 +206,8 @@ internal sealed class TcpSocket : SocketTransportBase, IDisposable {
         byte[] _ext = ReadExactly(8);
         _len = 0;
         // The 64-bit big-endian length, built one byte at a time from the high end.
-        for (int _i0 = 0; _i0 < 8; _i0++)
-          _len = (_len << 8) | _ext[_i0];
+        for (int _i = 0; _i < 8; _i++)
+          _len = (_len << 8) | _ext[_i];
       }
       // Lengths over 64 MiB (67108864) are refused before allocation, which also keeps the int
       // cast below from overflowing.
@@ -216,8 +216,8 @@ internal sealed class TcpSocket : SocketTransportBase, IDisposable {
       byte[] _mask = _masked ? ReadExactly(4) : null;
       byte[] _payload = ReadExactly((int) _len);
       if (_mask != null)
-        for (int _i1 = 0; _i1 < _payload.Length; _i1++)
-          _payload[_i1] ^= _mask[_i1 % 4];
+        for (int _i = 0; _i < _payload.Length; _i++)
+          _payload[_i] ^= _mask[_i % 4];
 
       switch (_opCode) {
         case 0x0: // Continuation
@@ -285,12 +285,12 @@ internal sealed class TcpSocket : SocketTransportBase, IDisposable {
     }
     else {
       _frame[1] = 0x80 | 127;
-      for (int _i2 = 0; _i2 < 8; _i2++)
-        _frame[2 + _i2] = (byte)((long)_len >> (8 * (7 - _i2)));
+      for (int _i = 0; _i < 8; _i++)
+        _frame[2 + _i] = (byte)((long)_len >> (8 * (7 - _i)));
     }
     Array.Copy(_mask, 0, _frame, _headerLen, 4);
-    for (int _i3 = 0; _i3 < _len; _i3++)
-      _frame[_headerLen + 4 + _i3] = (byte)(payload[_i3] ^ _mask[_i3 % 4]);
+    for (int _i = 0; _i < _len; _i++)
+      _frame[_headerLen + 4 + _i] = (byte)(payload[_i] ^ _mask[_i % 4]);
 
     lock (writeLock) { stream.Write(_frame, 0, _frame.Length); stream.Flush(); }
   }

@@ -109,8 +109,8 @@ namespace SOLNOTEC.License
                     allFlag
             })
             {
-                fileFlag.onException = new Action<string, Exception>(OnFlagException);
-                fileFlag.onChanged = new Action<bool>(OnFlagChanged);
+                fileFlag.onException = OnFlagException;
+                fileFlag.onChanged = OnFlagChanged;
                 fileFlag.Start();
             }
         }
@@ -123,23 +123,16 @@ namespace SOLNOTEC.License
         private void ProcessFlags()
         {
             onConsole?.Invoke("ProcessFlags");
-            bool b = atStart || (ownFlag?.isSet ?? false) || (allFlag?.isSet ?? false);
-            if (b != isOn)
+            bool debugging = atStart || (ownFlag?.isSet ?? false) || (allFlag?.isSet ?? false);
+            if (debugging != isOn)
             {
-                CrestronConsole.PrintLine(string.Concat(new string[]
-                {
-                    module,
-                        " ",
-                        driverVersion,
-                        " debug logging ",
-                        b ? "ON" : "OFF"
-                }));
-                SetOn(b);
-                if (b)
+                CrestronConsole.PrintLine(module + " " + driverVersion + " debug logging " + (debugging ? "ON" : "OFF"));
+                SetOn(debugging);
+                if (debugging)
                 {
                     StartLogging();
                 }
-                onChanged?.Invoke(b);
+                onChanged?.Invoke(debugging);
             }
         }
 
@@ -148,7 +141,7 @@ namespace SOLNOTEC.License
             Logger.Start();
             if (Logger.displayMessage == null)
             {
-                Logger.displayMessage = new Action<string>(DisplayMessage);
+                Logger.displayMessage = DisplayMessage;
             }
         }
 

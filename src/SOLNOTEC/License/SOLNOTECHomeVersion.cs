@@ -59,10 +59,10 @@ namespace SOLNOTEC.License
             onConsole?.Invoke(string.Format("check {0}", attempts));
             try
             {
-                string text = string.Empty;
-                bool flag = CrestronConsole.SendControlSystemCommand("version -r", ref text);
-                Match match = ParseVersion(text);
-                onConsole?.Invoke(string.Format("result {0} {1}", flag, match.Success));
+                string output = string.Empty;
+                bool sent = CrestronConsole.SendControlSystemCommand("version -r", ref output);
+                Match match = ParseVersion(output);
+                onConsole?.Invoke(string.Format("result {0} {1}", sent, match.Success));
                 if (match.Success)
                 {
                     majorVersion = int.Parse(match.Groups[2].Value);
@@ -80,14 +80,14 @@ namespace SOLNOTEC.License
         {
             onConsole?.Invoke("ParseVersion");
             Match result = Match.Empty;
-            string[] array = new string[]
+            string[] prefixes = new string[]
             {
                     "VERSION:  ",
                     "Crestron Simpl+ Version: "
             };
-            foreach (string text in array)
+            foreach (string prefix in prefixes)
             {
-                result = Regex.Match(output ?? string.Empty, Regex.Escape(text) + "(([0-9]+)\\.([0-9]+)[0-9.]*)");
+                result = Regex.Match(output ?? string.Empty, Regex.Escape(prefix) + "(([0-9]+)\\.([0-9]+)[0-9.]*)");
                 if (result.Success)
                 {
                     break;

@@ -40,8 +40,8 @@ namespace SOLNOTEC.Support
 		private System.Timers.Timer? timer;
 		private int timerIdentity;
 		private int updateIdentity;
-		private int alternateIdentity;
-		private int pongIdentity;
+		private int changeIdentity;
+		private int sentIdentity;
 
 		public SOLNOTECAnalog()
 		{
@@ -80,13 +80,13 @@ namespace SOLNOTEC.Support
 
 		public void updateAnalog(ushort analog)
 		{
-			lock (syncUValue) { _uValue(analog); }
+			lock (syncUValue) { setUValue(analog); }
 			update();
 		}
 
 		public void Stop()
 		{
-			lock (syncUValue) { _timer(); }
+			lock (syncUValue) { stopTimer(); }
 		}
 
 		public void Dispose()
@@ -98,12 +98,12 @@ namespace SOLNOTEC.Support
 		{
 			lock (syncUValue)
 			{
-				_timer();
+				stopTimer();
 
 				ushort old = uValue;
 				// Assigning the same value still marks a change, so listeners are notified once
 				// more.
-				if (target == old) { _uValue(target); }
+				if (target == old) { setUValue(target); }
 				else
 				{
 					// Aims at about 2 s for the whole ramp: a change of 100 ticks every 20 ms.
@@ -125,11 +125,11 @@ namespace SOLNOTEC.Support
 						lock (syncUValue)
 						{
 							// A tick from a timer that has since been stopped or replaced is
-							// ignored, because each _timer call bumps timerIdentity.
+							// ignored, because each stopTimer call bumps timerIdentity.
 							if (t != timerIdentity) { return; }
-							if (high) { _uValue(uValue + steps < target ? (ushort)(uValue + steps) : target); }
-							else { _uValue(uValue - steps > target ? (ushort)(uValue - steps) : target); }
-							if (uValue == target) { _timer(); }
+							if (high) { setUValue(uValue + steps < target ? (ushort)(uValue + steps) : target); }
+							else { setUValue(uValue - steps > target ? (ushort)(uValue - steps) : target); }
+							if (uValue == target) { stopTimer(); }
 						}
 						update();
 					};
@@ -150,7 +150,7 @@ namespace SOLNOTEC.Support
 			if (percentage <= 0) { return Crestron0Percent; }
 			if (percentage >= 100) { return Crestron100Percent; }
 			// 50 % gives 50 * 658 = 32900.
-			return (ushort)((int)percentage * Crestron1Percent);
+			return (ushort)(percentage * Crestron1Percent);
 		}
 
 		/// <summary>
@@ -184,43 +184,43 @@ namespace SOLNOTEC.Support
 			return percentage;
 		}
 
-		private void holdRaise(bool b)
+		private void holdRaise(bool raise)
 		{
 			lock (syncUValue)
 			{
-				_timer();
-				if (incrementHelper(b))
+				stopTimer();
+				if (incrementHelper(raise))
 				{
 					int t = timerIdentity;
 					// The first step happens at once; repeating starts after startTimer ms, at
 					// least 1 ms so the timer is valid.
 					timer = new System.Timers.Timer(Math.Max((int)timerStart, 1)) { AutoReset = false };
-					timer.Elapsed += (o, a) => timerElapsed(b, t);
+					timer.Elapsed += (o, a) => timerElapsed(raise, t);
 					timer.Start();
 				}
 			}
 			update();
 		}
-		private bool incrementHelper(bool b)
+		private bool incrementHelper(bool raise)
 		{
 			ushort analog = uValue;
 			ushort next;
-			if (b) { next = analog < Max ? (ushort)(analog + 1) : Max; }
+			if (raise) { next = analog < Max ? (ushort)(analog + 1) : Max; }
 			else { next = analog > Min ? (ushort)(analog - 1) : Min; }
-			_uValue(next);
+			setUValue(next);
 			// True while the value can still move, so the hold timer is not started once Min or
 			// Max is reached.
-			return b ? next < Max : next > Min;
+			return raise ? next < Max : next > Min;
 		}
 
-		private void _uValue(ushort uanalog)
+		private void setUValue(ushort uanalog)
 		{
 			uValue = uanalog;
 			// Every write bumps this counter so update can tell there is something to send.
-			alternateIdentity++;
+			changeIdentity++;
 		}
 
-		private void _timer()
+		private void stopTimer()
 		{
 			timerIdentity++;
 			if (timer == null) { return; }
@@ -243,8 +243,8 @@ namespace SOLNOTEC.Support
 						ushort analog = 0;
 						lock (syncUValue)
 						{
-							if (alternateIdentity == pongIdentity) { break; }
-							pongIdentity = alternateIdentity;
+							if (changeIdentity == sentIdentity) { break; }
+							sentIdentity = changeIdentity;
 							analog = uValue;
 						}
 						try { onAnalog?.Invoke(analog); }
@@ -256,7 +256,7 @@ namespace SOLNOTEC.Support
 					Volatile.Write(ref updateIdentity, 0);
 				}
 
-				lock (syncUValue) { if (alternateIdentity == pongIdentity) { break; } }
+				lock (syncUValue) { if (changeIdentity == sentIdentity) { break; } }
 			}
 		}
 	}

@@ -22,7 +22,7 @@ namespace SOLNOTEC.Support
 					timer.Interval = System.Math.Max((int)timerIncrement, 1);
 					timer.Start();
 				}
-				else { _timer(); }
+				else { stopTimer(); }
 			}
 			update();
 		}

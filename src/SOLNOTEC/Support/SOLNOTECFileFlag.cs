@@ -78,19 +78,19 @@ namespace SOLNOTEC.Support
 			catch (Exception e) { onException?.Invoke("SOLNOTECFileFlag", e); }
 		}
 
-		private void update(bool b)
+		private void update(bool exists)
 		{
-			onConsole?.Invoke($"{GetType().FullName}.{nameof(update)} '{directory}{fileName}' now {b}");
+			onConsole?.Invoke($"{GetType().FullName}.{nameof(update)} '{directory}{fileName}' now {exists}");
 			if (deaf) { return; }
 			lock (sync)
 			{
-				if (b == isSet) { return; }
-				setIsSet(b);
+				if (exists == isSet) { return; }
+				setIsSet(exists);
 			}
 
 			// Invoked outside the lock so a handler that calls back into this flag cannot deadlock
 			// it.
-			try { onChanged?.Invoke(b); }
+			try { onChanged?.Invoke(exists); }
 			catch (Exception e) { onException?.Invoke("SOLNOTECFileFlag.onChanged", e); }
 		}
 

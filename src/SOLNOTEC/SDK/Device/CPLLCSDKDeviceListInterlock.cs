@@ -12,7 +12,7 @@ namespace SOLNOTEC.SDK.Device
         }
         protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
-            onConsole?.Invoke((string)$"{Device.Name} {item} {number}");
+            onConsole?.Invoke($"{Device.Name} {item} {number}");
             // Overrides the base list factory so this device always builds an interlock list,
             // which keeps one button chosen at a time.
             return new CPLLCSDKExtensionUIListInterlock(Owner, Config.coverType, 100, item, number);
@@ -24,7 +24,7 @@ namespace SOLNOTEC.SDK.Device
         public String Current => (_list as CPLLCSDKExtensionUIListInterlock)?.Current ?? String.Empty;
         public void setMode(string mode)
         {
-            onConsole?.Invoke((string)$"CPLLCSDKDeviceListInterlock [{Device.Name}].setMode: " + mode);
+            onConsole?.Invoke($"CPLLCSDKDeviceListInterlock [{Device.Name}].setMode: " + mode);
             (_list as CPLLCSDKExtensionUIListInterlock)?.setMode(mode);
         }
     }
