@@ -409,12 +409,12 @@ namespace SOLNOTEC.Devices
             // day.
             var day = parseTime(period.StartTime).Date;
             var last = forecast.LastOrDefault();
-            var low = period.Temperature ?? 0;
+            var temperature = period.Temperature ?? 0;
             var precipChance = (Int64)Math.Round(period.PrecipitationProbability?.Value ?? 0);
 
             if (!period.IsDaytime && (last != null) && (last.date == day) && (last.low == double.MinValue))
             {
-               last.low = low;
+               last.low = temperature;
                last.precipChance = Math.Max(last.precipChance, precipChance);
             }
             else
@@ -426,8 +426,8 @@ namespace SOLNOTEC.Devices
                   date = day,
                   conditions = period.ShortForecast ?? string.Empty,
                   icon = period.Icon ?? string.Empty,
-                  high = low,
-                  low = period.IsDaytime ? double.MinValue : low,
+                  high = temperature,
+                  low = period.IsDaytime ? double.MinValue : temperature,
                   precipChance = precipChance
                });
             }
